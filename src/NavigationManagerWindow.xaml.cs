@@ -15,12 +15,10 @@ using NLog;
 
 using WELNEVEL.SystemEx;
 using WELNEVEL.SystemEx.WPF;
-using WELNEVEL.SystemEx.Text;
 using WELNEVEL.SystemEx.Localization;
 using WELNEVEL.NAVIS.Commons;
 using WELNEVEL.NAVIS.Plugins.NavigationPlugin.Shortcuts;
 using WELNEVEL.Framework.Rawe.Core;
-using WELNEVEL.NAVIS.Commons.ViewModel;
 
 using ThinkGeo.MapSuite.Core;
 using Window = System.Windows.Window;
@@ -540,7 +538,7 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin {
                 bool? ok = win.ShowDialog();
                 // A negative id means no route was chosen, even if the dialog returned true.
                 if (ok == true && win.SelectedRouteId >= 0) {
-                    Model.InitializeByRouteId(win.SelectedRouteId);
+                    Model.InitializeByRouteId(win.SelectedRouteId, null);
                     // A route and a POI are mutually exclusive in the saved state, so the other id
                     // is reset.
                     this._properties.LastPoiId = null;
