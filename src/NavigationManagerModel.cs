@@ -116,7 +116,7 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
             get
             {
                 // The index is shown 1-based. An empty route gives "1 of 0".
-                return Route != null ? string.Format(Localize.Localise("c_current_wpt_index_formated"), CurrentWaypointIndex + 1, Route.Count, RouteName) : "-";
+                return Route != null ? string.Format(TH.Localise("c_current_wpt_index_formated"), CurrentWaypointIndex + 1, Route.Count, RouteName) : "-";
             }
         }
 
