@@ -99,12 +99,13 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin.Tests
         [Fact]
         public void ManOverboardSteersBackToThePointFromEachFix()
         {
+            Model.SetGpsCurrentPosition(new Coordinate(14.0, 50.0), 900913);
             Model.InitializeByPoi(null, "MOB", "- 12:00", 14.0, 50.01, true);
             Assert.Empty(Model.Route);
             Assert.True(Model.IsMob);
 
+            // The fix taken before navigating is kept for the first calculation.
             Model.IsNavigating = true;
-            Model.SetGpsCurrentPosition(new Coordinate(14.0, 50.0), 900913);
             Model.SetGpsSpeedCourse(4.0, 90.0);
 
             NavigationWaypoint mob = Model.CurrentWaypoint;
