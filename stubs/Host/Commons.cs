@@ -4,7 +4,6 @@
 namespace WELNEVEL.NAVIS.Commons
 {
     using System;
-    using System.ComponentModel;
     using System.Globalization;
     using System.IO;
     using System.Linq;
