@@ -2,7 +2,6 @@
 // types and members the plug-in calls. It keeps shapes, features and styles; drawing is not rebuilt.
 namespace ThinkGeo.MapSuite.Core
 {
-    using System.Collections.Generic;
     using System.Collections.ObjectModel;
 
     public abstract class BaseShape
@@ -53,21 +52,12 @@ namespace ThinkGeo.MapSuite.Core
         }
     }
 
-    /// <summary>Features in order, each also findable by its key.</summary>
+    /// <summary>Features in order; a key names a feature for the map, which is not drawn here.</summary>
     public class GeoCollection<T> : Collection<T>
     {
-        private readonly Dictionary<string, T> _byKey = new Dictionary<string, T>();
-
         public void Add(string key, T item)
         {
-            _byKey.Add(key, item);
             Add(item);
-        }
-
-        protected override void ClearItems()
-        {
-            _byKey.Clear();
-            base.ClearItems();
         }
     }
 
