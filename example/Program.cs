@@ -4,6 +4,7 @@
 namespace WELNEVEL.NAVIS.Example
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
     using System.Globalization;
@@ -12,6 +13,7 @@ namespace WELNEVEL.NAVIS.Example
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Ribbon;
+    using System.Windows.Input;
     using System.Windows.Media;
     using System.Windows.Threading;
     using WELNEVEL.Framework.Rawe.Core;
@@ -29,7 +31,7 @@ namespace WELNEVEL.NAVIS.Example
         [STAThread]
         public static void Main()
         {
-            var app = new Application();
+            var app = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
             Seed();
 
             var container = new CompositionContainer(new AggregateCatalog(
@@ -37,6 +39,9 @@ namespace WELNEVEL.NAVIS.Example
                 new TypeCatalog(typeof(MapView), typeof(ControlManager), typeof(EventManager))));
             container.GetExportedValue<NavigationPlugin>();
             var window = new Window { Title = "Navigation", Width = 1000, Height = 700, Content = Layout(container) };
+            BindShortcuts(window);
+            APluginProperties<GeneralProperties>.Instance.SoundArrivalNotification =
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Media", "tada.wav");
 
             string settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml");
             var properties = container.GetExportedValue<NavigationPluginProperties>();
@@ -102,6 +107,22 @@ namespace WELNEVEL.NAVIS.Example
             return layout;
         }
 
+        /// <summary>Binds the plug-in's shortcuts to keys: F7 previous, F8 next waypoint, Ctrl+M man overboard.</summary>
+        private static void BindShortcuts(Window window)
+        {
+            var keys = new Dictionary<string, KeyGesture>
+            {
+                { "NAVI_MGR_MOVETOPREV_EVENT", new KeyGesture(Key.F7) },
+                { "NAVI_MGR_MOVETONEXT_EVENT", new KeyGesture(Key.F8) },
+                { "NAVI_MGR_MOB_EVENT", new KeyGesture(Key.M, ModifierKeys.Control) },
+            };
+            var shortcuts = typeof(NavigationPlugin).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(ShortcutMessage)) && !t.IsAbstract)
+                .Select(t => (ShortcutMessage)Activator.CreateInstance(t));
+            foreach (var shortcut in shortcuts)
+                window.InputBindings.Add(new KeyBinding(shortcut.Command, keys[shortcut.Name]));
+        }
+
         /// <summary>The ribbon group that a path such as "SailingTab/NavigationGroup" names.</summary>
         private static RibbonGroup RibbonGroup(Ribbon ribbon, string path)
         {
@@ -115,7 +136,7 @@ namespace WELNEVEL.NAVIS.Example
             return group;
         }
 
-        /// <summary>Raises one GPS position event a second, as the GPS plug-in would.</summary>
+        /// <summary>Raises one GPS position event a second, as the GPS plug-in would, starting over at the end.</summary>
         private static void ReplayGps(EventManager eventManager, string file)
         {
             var fixes = File.ReadAllLines(file).Skip(1).Select(line => line.Split(',')).ToList();
@@ -123,7 +144,8 @@ namespace WELNEVEL.NAVIS.Example
             var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             timer.Tick += (sender, e) =>
             {
-                string[] fix = fixes[next++];
+                string[] fix = fixes[next];
+                next = (next + 1) % fixes.Count;
                 var evt = new PluginEvent(GPS_POSITION);
                 evt.Data.Add("fix", bool.Parse(fix[0]));
                 evt.Data.Add("course", double.Parse(fix[1], CultureInfo.InvariantCulture));
@@ -131,8 +153,6 @@ namespace WELNEVEL.NAVIS.Example
                 evt.Data.Add("latitude", double.Parse(fix[3], CultureInfo.InvariantCulture));
                 evt.Data.Add("longitude", double.Parse(fix[4], CultureInfo.InvariantCulture));
                 eventManager.RaiseEvent(null, evt);
-                if (next == fixes.Count)
-                    timer.Stop();
             };
             timer.Start();
         }

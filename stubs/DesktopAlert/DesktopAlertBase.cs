@@ -1,8 +1,10 @@
 // Stand-in for the host's DesktopAlert library: an alert window that closes by itself after a delay.
-// It hides instead of closing, so the same alert can be shown again.
+// It hides instead of closing, also when its title-bar button closes it, so the same alert can be
+// shown again; only the application's shutdown really closes it.
 namespace DesktopAlert
 {
     using System;
+    using System.ComponentModel;
     using System.Windows;
     using System.Windows.Threading;
 
@@ -43,6 +45,13 @@ namespace DesktopAlert
         {
             RemoveDelayTimer();
             Hide();
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            e.Cancel = true;
+            CloseWindow();
         }
     }
 }
