@@ -59,7 +59,8 @@ namespace WELNEVEL.NAVIS.Commons
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value == null ? string.Empty : string.Format(CultureInfo.InvariantCulture, "{0:000}°", System.Convert.ToDouble(value));
+            return value == null ? string.Empty : string.Format(CultureInfo.InvariantCulture, "{0:000}°",
+                Math.Round(System.Convert.ToDouble(value), MidpointRounding.AwayFromZero) % 360);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
