@@ -15,15 +15,12 @@ namespace WELNEVEL.MapSuiteEx
         Center
     }
 
-    /// <summary>A point with the SRS its coordinates are given in.</summary>
+    /// <summary>A point whose coordinates are given in the SRS that the caller names.</summary>
     public class TPointShape : PointShape
     {
         public TPointShape(PointShape point, int srs) : base(point.X, point.Y)
         {
-            SRS = srs;
         }
-
-        public int SRS { get; private set; }
     }
 
     /// <summary>The canvas over the map; each child says where on the map it stands.</summary>

@@ -47,7 +47,7 @@ namespace WELNEVEL.NAVIS.NavisDb
     {
         internal static readonly NavisContext Current = new NavisContext();
 
-        public NavisContext()
+        private NavisContext()
         {
             Routes = new List<Route>();
             Waypoints = new List<Waypoint>();

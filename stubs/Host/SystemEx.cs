@@ -58,9 +58,9 @@ namespace WELNEVEL.SystemEx
         {
         }
 
-        public double Longitude { get; set; }
+        public double Longitude { get; private set; }
 
-        public double Latitude { get; set; }
+        public double Latitude { get; private set; }
 
         /// <summary>Great-circle distance to the other position (haversine).</summary>
         public double Distance(Coordinate other)
