@@ -432,7 +432,6 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
 
             if (routeId.HasValue)
             {
-                _selectedRouteId = routeId.Value;
                 using (NavisDAO dao = new NavisDAO())
                 {
                     WELNEVEL.NAVIS.NavisDb.Route dbRoute = null;
@@ -451,6 +450,7 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
                     }
                     else
                     {
+                        _selectedRouteId = routeId.Value;
                         ret = InitializeByRoute(dbRoute, wptId);
                     }
                 }
