@@ -92,9 +92,9 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
                     UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                 });
 
-            // The command always passes false, whatever the toggle state or parameter.
+            // The binding has already set IsWindowVisible from the toggle, so that state is passed on.
             b.Command = new RelayCommand(param => {
-                _controlManager.ChangeWindowVisibility(_window, false);
+                _controlManager.ChangeWindowVisibility(_window, _window.IsWindowVisible);
             });
 
             b.SetBinding(

@@ -516,7 +516,7 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin {
                 if (this._toggleWindowVisibleCommand == null) {
                     this._toggleWindowVisibleCommand = new RelayCommand(
                         param => {
-                            this._controlManager.ChangeWindowVisibility(this, false);
+                            this._controlManager.ChangeWindowVisibility(this, this.IsWindowVisible);
                         }
                     );
                 }
@@ -692,9 +692,8 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin {
 
             _mapVisualizer.Load();
             this.StartNavigation();
-            // Passing false here, as in ToggleWindowVisibleCommand, changes the window visibility
-            // right after StartNavigation asked for it to be shown.
-            _controlManager.ChangeWindowVisibility(this, false);
+            // The MOB navigation display stays shown.
+            _controlManager.ChangeWindowVisibility(this, true);
         }
 
         /// <summary>
