@@ -374,7 +374,6 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
 
         public bool InitializeByRoute(WELNEVEL.NAVIS.NavisDb.Route dbRoute, int? wptId)
         {
-            bool ret = true;
             // The id is stored before Clear so that SelectedRouteId reflects the requested route
             // even though Clear wipes the other route data.
             _selectedRouteId = dbRoute.RouteId;
@@ -419,7 +418,7 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
                 Route[i].Bearing = Route[i - 1].Coord.Bearing(Route[i].Coord);
                 Route[i].BearingIsValid = true;
             }
-            return ret;
+            return true;
         }
 
         /// <summary>

@@ -319,10 +319,9 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
                 case GPS_POSITION:
                     if (_model.IsNavigating)
                     {
-                        var speedModel = _window.SpeedModel;
                         // A missing "fix" key counts as no fix, and course and speed are left at
                         // their previous values.
-                        speedModel.Error = !(e.Data.ContainsKey("fix") ? (bool)e.Data["fix"] : false);
+                        _window.SpeedModel.Error = !(e.Data.ContainsKey("fix") ? (bool)e.Data["fix"] : false);
                         if (!_window.SpeedModel.Error)
                         {
                             // With a fix, "course" and "speed" must be present as doubles, or the
