@@ -342,17 +342,17 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin {
                 // The toggles bind two-way to the shared properties, so each click is written
                 // straight back to the settings object.
                 ArrivalActionSettings _arrivalActionSettings = MenuControl.GetMenuControl(typeof(ArrivalActionSettings)) as ArrivalActionSettings;
-                (_arrivalActionSettings.SoundToggle as FrameworkElement).SetBinding(
+                _arrivalActionSettings.SoundToggle.SetBinding(
                     System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty,
                         new Binding("IsArrivalNotificationSound") {
                             Source = _properties, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                         });
-                (_arrivalActionSettings.FlashToggle as FrameworkElement).SetBinding(
+                _arrivalActionSettings.FlashToggle.SetBinding(
                     System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty,
                         new Binding("IsArrivalNotificationVisual") {
                             Source = _properties, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                         });
-                (_arrivalActionSettings.AskToggle as FrameworkElement).SetBinding(
+                _arrivalActionSettings.AskToggle.SetBinding(
                     System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty,
                         new Binding("IsArrivalActionAsk") {
                             Source = _properties, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
