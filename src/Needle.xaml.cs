@@ -4,8 +4,6 @@ namespace WELNEVEL.NAVIS.Plugins.NavigationPlugin
     using System.Windows;
     using System.Windows.Controls;
 
-    using ItemsControl = System.Windows.Controls.ItemsControl;
-
     public partial class Needle : UserControl
     {
 
